@@ -55,13 +55,14 @@ namespace GeneXus.Programs {
 
       public void executeSubmit( out string aP0_HTML )
       {
+         this.AV14HTML = "" ;
          pract_min_falt_registrar objpract_min_falt_registrar;
          objpract_min_falt_registrar = new pract_min_falt_registrar();
          objpract_min_falt_registrar.AV14HTML = "" ;
          objpract_min_falt_registrar.context.SetSubmitInitialConfig(context);
          objpract_min_falt_registrar.initialize();
          // The work runs on a new instance on a thread-pool thread. aP0_HTML receives this
-         // instance's AV14HTML right away, not the text the worker builds.
+         // instance's AV14HTML, reset above, right away, not the text the worker builds.
          System.Threading.ThreadPool.QueueUserWorkItem( PropagateCulture(new System.Threading.WaitCallback( executePrivateCatch )), objpract_min_falt_registrar);
          aP0_HTML=this.AV14HTML;
       }

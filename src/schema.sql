@@ -1,0 +1,23 @@
+CREATE TABLE Actividad (
+   ResUseCod CHAR(10) NOT NULL,
+   CActCod CHAR(50) NOT NULL,
+   CactEstado SMALLINT,
+   CActFchIni TIMESTAMP,
+   CActFchRepr TIMESTAMP,
+   CActFchFin TIMESTAMP,
+   PRIMARY KEY (ResUseCod, CActCod)
+);
+
+CREATE TABLE Organizacion (
+   OrgCUseCod CHAR(10) NOT NULL PRIMARY KEY,
+   OrgFchIniReg DATE
+);
+
+CREATE TABLE Actividad_Histo (
+   ACTUseCod CHAR(10) NOT NULL,
+   ACTFch DATE NOT NULL,
+   ACTNro INTEGER NOT NULL,
+   ACTHorIni TIMESTAMP,
+   ACTHorFin TIMESTAMP,
+   PRIMARY KEY (ACTUseCod, ACTFch, ACTNro)
+);
