@@ -105,14 +105,6 @@ namespace GeneXus.Programs {
             n224CActFchRepr = P002G2_n224CActFchRepr[0];
             A219CActFchFin = P002G2_A219CActFchFin[0];
             n219CActFchFin = P002G2_n219CActFchFin[0];
-            A218CactEstado = P002G2_A218CactEstado[0];
-            n218CactEstado = P002G2_n218CactEstado[0];
-            A221CActFchIni = P002G2_A221CActFchIni[0];
-            n221CActFchIni = P002G2_n221CActFchIni[0];
-            A224CActFchRepr = P002G2_A224CActFchRepr[0];
-            n224CActFchRepr = P002G2_n224CActFchRepr[0];
-            A219CActFchFin = P002G2_A219CActFchFin[0];
-            n219CActFchFin = P002G2_n219CActFchFin[0];
             // Limit date rule. With no reprogram date, the end date is used. A reprogram date on
             // or after the end date replaces it. A reprogram date earlier than the end date gives
             // MinValue, which can never move AV8CActFchFin.
@@ -323,7 +315,6 @@ namespace GeneXus.Programs {
          );
          // Gx_date is fixed once at initialisation. A run that spans midnight keeps using the
          // earlier date as "today".
-         Gx_date = DateTimeUtil.Today( context);
          /* GeneXus formulas. */
          Gx_date = DateTimeUtil.Today( context);
 		 context.Gx_err = 0;
