@@ -156,7 +156,7 @@ namespace GeneXus.Programs {
                n391OrgFchIniReg = P002G3_n391OrgFchIniReg[0];
                AV17OrgFchIniReg = A391OrgFchIniReg;
                // Only the first organisation row is used.
-               if (true) break;
+               break;
             }
             pr_default.close(1);
             // MinValue means no organisation row, or a null registration date. In that case the
@@ -190,10 +190,10 @@ namespace GeneXus.Programs {
                      // For example, 08:30 to 12:15 gives 735 - 510 = 225 minutes. An end time
                      // earlier than the start time yields a negative span that lowers the day's
                      // total.
-                     AV22VAR1_MINU = (int)(DateTimeUtil.Hour( A40ActHorFin)*60+DateTimeUtil.Minute( A40ActHorFin));
-                     AV23VAR2_MINU = (int)(DateTimeUtil.Hour( A39ActHorIni)*60+DateTimeUtil.Minute( A39ActHorIni));
-                     AV22VAR1_MINU = (int)(AV22VAR1_MINU-AV23VAR2_MINU);
-                     AV20TOTAL_TIEMPO_DIA = (int)(AV20TOTAL_TIEMPO_DIA+AV22VAR1_MINU);
+                     AV22VAR1_MINU = DateTimeUtil.Hour( A40ActHorFin)*60+DateTimeUtil.Minute( A40ActHorFin);
+                     AV23VAR2_MINU = DateTimeUtil.Hour( A39ActHorIni)*60+DateTimeUtil.Minute( A39ActHorIni);
+                     AV22VAR1_MINU = AV22VAR1_MINU-AV23VAR2_MINU;
+                     AV20TOTAL_TIEMPO_DIA = AV20TOTAL_TIEMPO_DIA+AV22VAR1_MINU;
                      pr_default.readNext(2);
                   }
                   pr_default.close(2);
@@ -211,13 +211,13 @@ namespace GeneXus.Programs {
                      AV15MIN_FALT = (short)(480-AV20TOTAL_TIEMPO_DIA);
                      if ( AV13Enc == 0 )
                      {
-                        AV14HTML = AV14HTML + AV10CAR_DIA + " " + StringUtil.Trim( StringUtil.Str( (decimal)(AV15MIN_FALT), 4, 0)) + "min. ";
+                        AV14HTML = AV14HTML + AV10CAR_DIA + " " + StringUtil.Trim( StringUtil.Str( AV15MIN_FALT, 4, 0)) + "min. ";
                      }
                      else
                      {
                         // Every short day after the first is preceded by "  /  ", so the list
                         // reads as one separated line.
-                        AV14HTML = AV14HTML + "  /  " + AV10CAR_DIA + " " + StringUtil.Trim( StringUtil.Str( (decimal)(AV15MIN_FALT), 4, 0)) + "min. ";
+                        AV14HTML = AV14HTML + "  /  " + AV10CAR_DIA + " " + StringUtil.Trim( StringUtil.Str( AV15MIN_FALT, 4, 0)) + "min. ";
                      }
                      AV13Enc = 1;
                   }
@@ -298,8 +298,8 @@ namespace GeneXus.Programs {
          P002G4_A39ActHorIni = new DateTime[] {DateTime.MinValue} ;
          A37ActUseCod = "";
          A38ActFch = DateTime.MinValue;
-         A40ActHorFin = (DateTime)(DateTime.MinValue);
-         A39ActHorIni = (DateTime)(DateTime.MinValue);
+         A40ActHorFin = DateTime.MinValue;
+         A39ActHorIni = DateTime.MinValue;
          pr_default = new DataStoreProvider(context, new pract_min_falt_registrar__default(),
             new Object[][] {
                 new Object[] {
@@ -317,7 +317,7 @@ namespace GeneXus.Programs {
          // earlier date as "today".
          /* GeneXus formulas. */
          Gx_date = DateTimeUtil.Today( context);
-		 context.Gx_err = 0;
+         context.Gx_err = 0;
       }
 
       private short AV13Enc ;
