@@ -266,7 +266,6 @@ namespace GeneXus.Programs {
          AV9CActFchIni = DateTime.MinValue;
          Gx_date = DateTime.MinValue;
          AV8CActFchFin = DateTime.MinValue;
-         scmdbuf = "";
          P002G2_A218CactEstado = new short[1] ;
          P002G2_n218CactEstado = new bool[] {false} ;
          P002G2_A7ResUseCod = new string[] {""} ;
@@ -328,7 +327,6 @@ namespace GeneXus.Programs {
       private int A33ActNro ;
       private int AV22VAR1_MINU ;
       private int AV23VAR2_MINU ;
-      private string scmdbuf ;
       private string A1CActCod ;
       private DateTime A40ActHorFin ;
       private DateTime A39ActHorIni ;
