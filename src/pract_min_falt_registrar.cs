@@ -312,9 +312,9 @@ namespace GeneXus.Programs {
                }
             }
          );
+         /* GeneXus formulas. */
          // Gx_date is fixed once at initialisation. A run that spans midnight keeps using the
          // earlier date as "today".
-         /* GeneXus formulas. */
          Gx_date = DateTimeUtil.Today( context);
          context.Gx_err = 0;
       }
